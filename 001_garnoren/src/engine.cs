@@ -33,7 +33,7 @@ namespace garnoren
         static void Main(string[] args)
         {
             string fullPath = System.Windows.Forms.Application.ExecutablePath;
-            string exeName = fullPath.Split(new char[] { '\\' }).Last();
+            string exeName = fullPath.Split(new char[] { '\\', '/' }).Last();
             parameters.applicationName = exeName;
             parameters.applicationPath = fullPath.Replace(exeName, "");
             string testSuiteID = "";
@@ -215,6 +215,7 @@ namespace garnoren
                         parameters.tempFolders.Add(tempResultDestination);
                         TestManager.initTestExecution(strTestCase);
                         parameters.logStepNumber = 0;
+                        parameters.terminateExecution = false;
 
                         #region Writing Log files                        
                         try
@@ -397,6 +398,8 @@ namespace garnoren
                 Int32 rowCounter = -1;
                 foreach (DataRow dr in testFlow.Rows)
                 {
+                    // {endtestonfailure} ends this case and every case that called it.
+                    if (parameters.terminateExecution) { return; }
                     rowCounter++;
                     // Variables are substituted into the row in place before any field is read.
                     // Values set by earlier steps, such as argumentN, therefore apply to later

@@ -29,8 +29,8 @@ namespace report
             string xmlList = "";
             string thisExePath = Application.ExecutablePath;
             string checkEqual = thisExePath;
-            string exeName = checkEqual.Split('\\').Last();
-            // Leaves the executable's folder with its trailing backslash.
+            string exeName = checkEqual.Split('\\', '/').Last();
+            // Leaves the executable's folder with its trailing separator.
             thisExePath = thisExePath.Replace(exeName, "");
             string resourcesFolderLocation = Path.Combine(thisExePath, "templates");
             string htmlBodyFileLocation = Path.Combine(resourcesFolderLocation, "htmlReportBody.txt");
@@ -301,11 +301,11 @@ namespace report
         private static string getStatusHtml(string xmlFolderPath, string htmlFolderPath, string status, string attachJpeg = "", string attachHtml = "")
         {
             // Strips the report folder from the result folder to get a link path relative to the
-            // HTML file. With results in C:\r\run1 and the report in C:\r this gives "\run1", and
-            // the trim then leaves "run1". If the result folder is not under the report folder,
-            // the full path stays.
+            // HTML file. With results in C:\r\run1 (or /r/run1) and the report in C:\r (or /r) this
+            // gives "\run1" (or "/run1"), and the trim then leaves "run1". If the result folder is
+            // not under the report folder, the full path stays (less any leading '/').
             string relativePath = xmlFolderPath.Replace(htmlFolderPath, "");
-            string relativePathfinal = relativePath.Trim(new char[] { '\\' });
+            string relativePathfinal = relativePath.Trim(new char[] { '\\', '/' });
             string htmlFormat = "<font style='color: [stepstatuscolor]; font-weight: bold;'>[status]</font>";
             string htmlFormatLink = "green";
             try

@@ -268,9 +268,7 @@ namespace garnoren
 						parameters.logStepDescription = "Enter unique string of " + arrStepData[0] + " characters in " + logicalName;
 						int strCount = System.Convert.ToInt16(arrStepData[0]);
 						step_data = utility.generateUniqueString(strCount);
-						// The value typed is generated separately from the one stored, so the
-						// variable may differ from what was entered.
-						o.enterdata(utility.generateUniqueString (strCount), false);
+						o.enterdata(step_data, false);
 						utility.setVariable(step_testobject, step_data);
 					break;
 					}
@@ -370,7 +368,7 @@ namespace garnoren
 							timeout= o.objecttimeout;
 						}
 						parameters.logStepDescription = "Wait upto " + timeout.ToString() + " seconds for " + logicalName + " to disappear";
-						o.waitforobject(timeout);
+						o.waitforobjectnotpresent(timeout);
 						break;
 					}
 
@@ -450,7 +448,7 @@ namespace garnoren
 						}
 						parameters.logStepDescription = "Get value of property " + arrStepData[0] + " for current page " + " and store to " + variableName + " variable";
 
-						olafwebbrowser.getpageproperty(arrStepData[0]);
+						utility.setVariable(variableName, olafwebbrowser.getpageproperty(arrStepData[0]));
 						break;
 					}
 					
@@ -459,16 +457,14 @@ namespace garnoren
 					case "verifytextpresent":
 					{
 						parameters.logStepDescription = "Verify text for " + logicalName + " contains " + step_data;
-						// Add throws when the options already set partmatch, and the step then
-						// fails.
-						o.dicModifier.Add("partmatch", "true");
+						o.dicModifier["partmatch"] = "true";
 						o.verifyobjectproperty("text", step_data);
 						break;
 					}
 					case "verifytextonpage":
 					{
 						parameters.logStepDescription = "Verify text " + step_data + " appears on page";
-						o.dicModifier.Add("partmatch", "true");
+						o.dicModifier["partmatch"] = "true";
 						o.verifytextonpage(step_data);
 						break;
 					}
@@ -770,7 +766,7 @@ namespace garnoren
 				
 				// These browser and driver messages are logged as Warning, not Fail. Matches are
 				// by substring, ignoring case.
-				if (ex.Message.IndexOf("No responFse from server for url", StringComparison.OrdinalIgnoreCase) >= 0)
+				if (ex.Message.IndexOf("No response from server for url", StringComparison.OrdinalIgnoreCase) >= 0)
 				{
 					parameters.logStepStatus=ExecutionStatus.Warning;
 				}

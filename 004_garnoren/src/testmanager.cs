@@ -40,12 +40,12 @@ namespace garnoren
             // Writes the type back to parameters, so later readers of parameters.testmanagertype
             // see the value passed here rather than the configured default.
             parameters.testmanagertype = this.managertype; //copy test manager type to parameters
-            this.testcaselocation = utility.getParameter("TestCaseLocation") + "\\";
-            this.globaltestcaselocation = utility.getParameter("TestCaseLocation") + "\\" + utility.getParameter("GlobalActionFile");
+            this.testcaselocation = utility.getParameter("TestCaseLocation") + Path.DirectorySeparatorChar;
+            this.globaltestcaselocation = utility.getParameter("TestCaseLocation") + Path.DirectorySeparatorChar + utility.getParameter("GlobalActionFile");
             // Static fields are set only here, so getTestData and getObjectDefintion depend on a
             // testmanager having been constructed first.
-            testdatalocation = utility.getParameter("TestDataLocation") + "\\";
-            this.dbtestdatalocation = utility.getParameter("DBTestDataLocation") + "\\";
+            testdatalocation = utility.getParameter("TestDataLocation") + Path.DirectorySeparatorChar;
+            this.dbtestdatalocation = utility.getParameter("DBTestDataLocation") + Path.DirectorySeparatorChar;
             testmanager.ordatalocation = utility.getParameter("ORLocation");
             this.popuprecoverylocation = utility.getParameter("RecoverFromPopupLocation");
             this.browserrecoverylocation = utility.getParameter("RecoverFromBrowserLocation");

@@ -1,0 +1,1 @@
+select name as sqlname from {dbtable} where id = {dbid}
