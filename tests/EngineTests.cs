@@ -38,6 +38,7 @@ namespace garnoren.tests
             engine.driverAction = new action();
             FieldInfo logField = typeof(engine).GetField("testExecutionLog", BindingFlags.NonPublic | BindingFlags.Static);
             logField.SetValue(null, new log());
+            typeof(engine).GetField("testCaseResult", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, ExecutionStatus.Pass);
             engine.tempResultDestination = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             Directory.CreateDirectory(engine.tempResultDestination);
             parameters.logStepNumber = 0;
@@ -46,7 +47,7 @@ namespace garnoren.tests
             {
                 typeof(engine).GetMethod("executeTestCase", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { id, -1, null });
             }
-            catch (TargetInvocationException ex) { throw ex.InnerException; }
+            catch (TargetInvocationException ex) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(ex.InnerException).Throw(); }
             finally { engine.driverAction.finishTestExecution(ExecutionStatus.Pass); }
             string xml = ((log)logField.GetValue(null)).generateXmlLog(engine.tempResultDestination, "executionlog.xml");
             DataTable steps = new DataTable();
@@ -86,7 +87,7 @@ namespace garnoren.tests
             EngineRun.Settings("TestCaseLocation=" + folder, "GlobalActionFile=Global.xlsx", "ORLocation=" + Path.Combine(folder, "Global.xlsx"));
             DataTable steps = EngineRun.Case("suite1.tc1");
 
-            Assert.Equal(Enumerable.Repeat(ExecutionStatus.Pass, 8).Concat(new[] { ExecutionStatus.Fail }), steps.Rows.Cast<DataRow>().Select(r => r["status"].ToString()));
+            Assert.Equal("Pass Pass Pass Pass Pass Pass Pass Pass Pass Fail", string.Join(" ", steps.Rows.Cast<DataRow>().Select(r => r["status"])));
             Assert.Equal("Main case", steps.ExtendedProperties[TestCaseParam.name]);
             Assert.Equal("a-b", utility.getVariable("seen"));
             Assert.Equal("yes", utility.getVariable("globone"));

@@ -29,7 +29,7 @@ namespace garnoren.tests
 			foreach (var c in "test_case_id,test_scenario,comments,parent,test_object,step_action,data,options,Iteration,keyword".Split(',')) flow.Columns.Add(c);
 			Directory.CreateDirectory(temp);
 			string[] settings = { "Browser", "chrome", "DriverLocation", "/usr/bin", "BrowserBinary", "/usr/bin/chromium",
-				"BrowserArguments", "--headless --no-sandbox --disable-gpu --disable-background-networking --disable-component-update --disable-sync --no-first-run --user-data-dir=" + Path.Combine(temp, "profile"),
+				"BrowserArguments", "--headless, --no-sandbox,--disable-gpu --window-size=800,600 --disable-background-networking --disable-component-update --disable-sync --no-first-run --user-data-dir=" + Path.Combine(temp, "profile"),
 				"ObjectTimeout", "2", "RemoteUrl", "", "RemoteResultsApi", "", "RemoteUser", "u", "RemoteKey", "k" };
 			for (int i = 0; i < settings.Length; i += 2) utility.setParameter(settings[i], settings[i + 1]);
 		}
@@ -111,6 +111,8 @@ namespace garnoren.tests
 			ok("clearandenterdata", "css=#t", "xyz");
 			ok("click", "b");
 			ok("verifyobjectproperty", "out", "text|clicked xyz");
+			ok("keypress", "t", "END+BACKSPACE");
+			ok("verifyobjectproperty", "t", "value|xy");
 			fails("Expected text of out to be 'clicked abc' but found 'clicked xyz'", "verifyobjectproperty", "out", "text|clicked abc");
 			fails("Expected nope (id=nope) on the page but found none", "click", "nope");
 			ok("verifytextonpage", "", "clicked", "{partmatch}");
@@ -126,6 +128,8 @@ namespace garnoren.tests
 			ok("enteruniquedata", "u", "8");
 			ok("getattribute", "u", "value|typed");
 			Assert.Equal(utility.getVariable("u"), utility.getVariable("typed"));
+			ok("executescript", "w", "return window.outerWidth");
+			Assert.Equal("800", utility.getVariable("w"));
 			ok("getpageproperty", "", "title");
 			Assert.Equal("Form", utility.getVariable("pagetitle"));
 			a.saveSnapshot(temp, "");

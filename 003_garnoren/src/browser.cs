@@ -3,8 +3,10 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
 using garnoren;
 using OpenQA.Selenium.Chrome;
 using OpenQA.Selenium.Edge;
@@ -34,7 +36,8 @@ namespace OpenQA.Selenium.Browser
 			var type = utility.getParameter("Browser").ToLower().Trim();
 			var folder = utility.getParameter("DriverLocation").Trim();
 			var binary = utility.getParameter("BrowserBinary").Trim();
-			var args = utility.getParameter("BrowserArguments").Split(new[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
+			// Arguments are separated by spaces or by commas before a '-', so --window-size=1280,800 stays whole.
+			var args = Regex.Split(utility.getParameter("BrowserArguments"), @"\s+|,\s*(?=-)").Where(x => x != "").ToArray();
 			DriverOptions options;
 			Func<IWebDriver> local;
 			switch (type)
