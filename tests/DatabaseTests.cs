@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
 using System.IO;
-using System.Reflection;
-using common;
 using Xunit;
 
 namespace garnoren.tests
@@ -18,12 +16,8 @@ namespace garnoren.tests
 
 		public DatabaseTests()
 		{
-			utility.setParameter("DBConnectionString", conn + "garnoren;");
-			utility.setParameter("DefaultDb", "DbServer");
-			utility.setParameter("DbServer", "127.0.0.1");
-			utility.setParameter("GlobalTimeout", "1");
-			utility.setVariable("DBQueryFilePath", dir);
-			utility.setVariable("dbtable", "gdb_" + Guid.NewGuid().ToString("N").Substring(0, 8));
+			EngineRun.Settings("DBConnectionString=" + conn + "garnoren;", "DefaultDb=DbServer", "DbServer=127.0.0.1", "GlobalTimeout=1",
+				"DBQueryFilePath=" + dir, "dbtable=gdb_" + Guid.NewGuid().ToString("N").Substring(0, 8));
 		}
 
 		// One step as engine.cs runs it: a flow row and the empty object definition.
@@ -88,21 +82,11 @@ namespace garnoren.tests
 				utility.setVariable("dbname", "b");
 				foreach (string k in "TestCaseLocation,TestDataLocation".Split(',')) utility.setParameter(k, dir);
 				utility.setParameter("GlobalActionFile", "none.xlsx");
-				utility.setParameter("ORLocation", "");
-				utility.setParameter("TestCaseFileExtension", ".xlsx");
-				engine.TestManager = new testmanager("");
-				Func<string, FieldInfo> field = n => typeof(engine).GetField(n, BindingFlags.NonPublic | BindingFlags.Static);
-				field("testExecutionLog").SetValue(null, new log());
-				field("testCaseResult").SetValue(null, ExecutionStatus.Pass);
-				engine.driverAction = new action();
-				engine.tempResultDestination = Path.GetTempPath();
-				parameters.terminateExecution = false;
-				MethodInfo run = typeof(engine).GetMethod("executeTestCase", BindingFlags.NonPublic | BindingFlags.Static);
-				run.Invoke(null, new object[] { "dbsuite.pass", -1, null });
-				Assert.True(ExecutionStatus.Pass.Equals(field("testCaseResult").GetValue(null)), parameters.logStepRemark);
+				DataTable passed = EngineRun.Case("dbsuite.pass");
+				Assert.True(ExecutionStatus.Pass.Equals(passed.Rows[0]["status"]), parameters.logStepRemark);
 				Assert.Contains("actual=b, expected=b, matched=true;", parameters.logStepRemark);
-				run.Invoke(null, new object[] { "dbsuite.fail", -1, null });
-				Assert.Equal(ExecutionStatus.Fail, field("testCaseResult").GetValue(null));
+				DataTable failed = EngineRun.Case("dbsuite.fail");
+				Assert.Equal(ExecutionStatus.Fail, failed.Rows[0]["status"]);
 				Assert.Contains("actual=b, expected=zz, matched=false;", parameters.logStepRemark);
 			}
 			finally { step("executedatabasequery", "drop table {dbtable}"); }
