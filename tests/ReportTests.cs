@@ -40,6 +40,7 @@ namespace garnoren.tests
 		public void suiteReportFromListCountsColoursAndLinksRelative()
 		{
 			string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+			string outside = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
 			try
 			{
 				string list = Path.Combine(Directory.CreateDirectory(dir).FullName, "list.txt");
@@ -47,7 +48,7 @@ namespace garnoren.tests
 				File.WriteAllLines(list, new[] {
 					writeLog(Path.Combine(dir, "pass"), "tc_pass", ExecutionStatus.Pass, "shot.jpg", "page.html"),
 					Path.Combine(dir, "missing", "executionlog.xml"),
-					writeLog(Path.Combine(dir, "fail"), "tc_fail", ExecutionStatus.Fail, "", "") });
+					writeLog(outside, "tc_fail", ExecutionStatus.Fail, "fail.jpg", "") });
 				ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + exe + "\" xmlfile=" + list + " environment=QA htmllocation=" + outHtml + " noequals")
 				{ UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = dir };
 				Process process = Process.Start(start);
@@ -62,12 +63,13 @@ namespace garnoren.tests
 				Assert.Contains("<a target='_blank' href='pass/shot.jpg'><font style='color: green; font-weight: bold;'>Pass</font></a>", html);
 				Assert.Contains("href='pass/page.html'", html);
 				Assert.Contains("<font style='color: red; font-weight: bold;'>Fail</font>", html);
+				Assert.Contains("href='" + Path.Combine(outside, "fail.jpg") + "'", html);
 				Assert.Contains("expected a, found b", html);
 				Assert.Contains("tc_pass", html);
 				Assert.Contains("tc_fail", html);
 				Assert.DoesNotContain("[", html);
 			}
-			finally { Directory.Delete(dir, true); }
+			finally { Directory.Delete(dir, true); Directory.Delete(outside, true); }
 		}
 
 		[Fact]

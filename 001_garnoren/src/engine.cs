@@ -303,7 +303,7 @@ namespace garnoren
                     }
                     catch (Exception ex) { Console.WriteLine(ex.Message); }
                     //Reset the runtime dicitionary to initial status.
-                    parameters.runtimedic = parameters.parameterdic;
+                    parameters.runtimedic = new Dictionary<string, string>(parameters.parameterdic, StringComparer.OrdinalIgnoreCase);
                 }
                 #region Generating Consolidated HTML
                 try

@@ -303,9 +303,9 @@ namespace report
             // Strips the report folder from the result folder to get a link path relative to the
             // HTML file. With results in C:\r\run1 (or /r/run1) and the report in C:\r (or /r) this
             // gives "\run1" (or "/run1"), and the trim then leaves "run1". If the result folder is
-            // not under the report folder, the full path stays (less any leading '/').
+            // not under the report folder, the full path stays untrimmed.
             string relativePath = xmlFolderPath.Replace(htmlFolderPath, "");
-            string relativePathfinal = relativePath.Trim(new char[] { '\\', '/' });
+            string relativePathfinal = relativePath.Equals(xmlFolderPath) ? relativePath : relativePath.Trim(new char[] { '\\', '/' });
             string htmlFormat = "<font style='color: [stepstatuscolor]; font-weight: bold;'>[status]</font>";
             string htmlFormatLink = "green";
             try
