@@ -102,6 +102,8 @@ namespace garnoren.tests
 
             Exception missing = Assert.Throws<Exception>(() => EngineRun.Case("suite1.nothere"));
             Assert.StartsWith("Unable to locate test flow", missing.Message);
+            // Global.xlsx has a sheet "lib", but no case lib.nothere in it.
+            Assert.StartsWith("Unable to locate test flow", Assert.Throws<Exception>(() => EngineRun.Case("lib.nothere")).Message);
         }
     }
 }

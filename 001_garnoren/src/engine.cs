@@ -288,6 +288,7 @@ namespace garnoren
                             // Waits at most 60 seconds for the report. The run goes on even if
                             // report.exe is still running.
                             process.WaitForExit(60000);
+                            process.Dispose();
                         }
                         catch (Exception htmlException)
                         {
@@ -309,7 +310,8 @@ namespace garnoren
                 try
                 {
                     string htmlLocalpath = Path.Combine(utility.getParameter("ResultsLocation"), testSuiteID + "- " + utility.getParameter("processId")) + ".html";
-                    string tempFileLocation = Path.GetTempFileName() + ".txt";
+                    string tempFile = Path.GetTempFileName();
+                    string tempFileLocation = tempFile + ".txt";
                     // The trailing comma leaves an empty last line in the list file passed to
                     // report.exe.
                     System.IO.File.WriteAllLines(tempFileLocation, webkeywordReportTestCaseConsolidation.Split(new char[] { ',' }).ToArray());
@@ -319,6 +321,9 @@ namespace garnoren
                     process.StartInfo.Arguments = "\"xmlfile=" + escapeArgument(tempFileLocation) + "\"" + " " + "\"testsuite=" + escapeArgument(testSuiteID) + "\"" + " " + "\"email=yes\"" + " " + "\"environment=" + escapeArgument(testEnvironment) + "\"" + " " + "\"htmllocation=" + escapeArgument(htmlLocalpath) + "\" ";
                     process.Start();
                     process.WaitForExit(60000);
+                    process.Dispose();
+                    File.Delete(tempFile);
+                    File.Delete(tempFileLocation);
                 }
                 catch (Exception ex)
                 {

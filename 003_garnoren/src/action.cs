@@ -254,7 +254,7 @@ namespace garnoren
 					{
 						parameters.logStepDescription = "Uncheck " + logicalName;
 						o.check ("off");
-						utility.setVariable(step_testobject, arrStepData[0]);
+						utility.setVariable(step_testobject, "off");
 						break;
 					}
 					case "click":

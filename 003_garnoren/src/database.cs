@@ -196,6 +196,7 @@ namespace garnoren
             }
             catch (Exception ex)
             {
+                sqlConn.Dispose();
                 throw ex;
             }
 

@@ -185,9 +185,8 @@ namespace garnoren
             {
                 throw new Exception("Unable to locate test flow for test id " + testid + ". Error message: " + e.Message);
             }
-            // Reached when no location holds the id without an exception; the rows of the last
-            // sheet loaded are returned as they are.
-            return flowdata;
+            // Reached when no location holds the id without an exception.
+            throw new Exception("Unable to locate test flow for test id " + testid);
         }
 
         /// <summary>
