@@ -542,7 +542,7 @@ namespace garnoren
 					{
 						parameters.logStepDescription = "Execution following javascipt " + Environment.NewLine + step_data ;
 						o.nowait=true;
-						var result = o.ExecuteScript(step_data); ;
+						var result = o.ExecuteScript(step_data);
 						// A script that returns "true" or "false" sets the step status; any other
 						// return value is saved in the variable named by test_object.
 						switch (result.ToLower())

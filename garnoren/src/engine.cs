@@ -41,7 +41,6 @@ namespace garnoren
 
             try
             {
-                parameters p = new parameters();
                 #region License validation
                 // The run stops before reading any settings if license validation throws.
                 try { utility.ValidateDomainLicense(); }
@@ -94,7 +93,6 @@ namespace garnoren
                        (utility.getParameter("ManagerType").StartsWith("VSTM", StringComparison.OrdinalIgnoreCase)) ||
                    (utility.getParameter("ManagerType").StartsWith("VSTestManager", StringComparison.OrdinalIgnoreCase)))
                 {
-                    utility.setParameter("ManagerType", "MSTestManager");
                     utility.setParameter("ManagerType", "MSTestManager");
                 }
                 baseTestCaseId = utility.getParameter("TestCaseId");
@@ -261,7 +259,7 @@ namespace garnoren
                         testExecutionLog.addTestCaseAttribute(TestCaseParam.testResultsUrl, testcaseResultLocation);
                         testExecutionLog.addTestCaseAttribute(TestCaseParam.browser, driverAction.browserVersion);
                         testExecutionLog.addTestCaseAttribute(TestCaseParam.executionfinishtime, testStopTime.ToString(TestCaseParam.dateFormatValue));
-                        TimeSpan ts = testStopTime - testStartTime;;
+                        TimeSpan ts = testStopTime - testStartTime;
                         // Days and fractions of a second are dropped. A run of 1 day 2:03:04.5 is
                         // logged as 02:03:04.
                         TimeSpan ts2 = new TimeSpan(ts.Hours, ts.Minutes, ts.Seconds);
@@ -314,7 +312,7 @@ namespace garnoren
                     string tempFileLocation = tempFile + ".txt";
                     // The trailing comma leaves an empty last line in the list file passed to
                     // report.exe.
-                    System.IO.File.WriteAllLines(tempFileLocation, webkeywordReportTestCaseConsolidation.Split(new char[] { ',' }).ToArray());
+                    System.IO.File.WriteAllLines(tempFileLocation, webkeywordReportTestCaseConsolidation.Split(new char[] { ',' }));
                     string reportExeUtility = Path.Combine(parameters.applicationPath, "report.exe");
                     Process process = new Process();
                     process.StartInfo.FileName = reportExeUtility;
@@ -455,7 +453,7 @@ namespace garnoren
                                 String modifierValue = "";
                                 try
                                 {
-                                    modifierKey = s.Split(new char[] { '}' }).First().Split(new char[] { '=' }).First().ToLower(); ;
+                                    modifierKey = s.Split(new char[] { '}' }).First().Split(new char[] { '=' }).First().ToLower();
                                     modifierValue = s.Split(new char[] { '}' }).First().Split(new char[] { '=' }).Last();
                                 }
                                 catch { }

@@ -14,7 +14,7 @@ namespace garnoren
 	/// </summary>
 	class robot : testobject
 	{
-			public robot():base((Dictionary<string, string>)null)
+			public robot():base(null)
 			{
 			}
 	}

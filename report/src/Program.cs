@@ -28,8 +28,7 @@ namespace report
         {
             string xmlList = "";
             string thisExePath = Application.ExecutablePath;
-            string checkEqual = thisExePath;
-            string exeName = checkEqual.Split('\\', '/').Last();
+            string exeName = thisExePath.Split('\\', '/').Last();
             // Leaves the executable's folder with its trailing separator.
             thisExePath = thisExePath.Replace(exeName, "");
             string resourcesFolderLocation = Path.Combine(thisExePath, "templates");
@@ -115,7 +114,7 @@ namespace report
             {
                 // Without a given location the report goes to a randomly named .html file in the
                 // temp folder.
-                htmlReportLocation = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName().ToString() + ".html");
+                htmlReportLocation = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".html");
             }
             createHtmlReport(xmlCompleteFileList, htmlReportLocation);
         }
