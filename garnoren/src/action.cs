@@ -655,12 +655,12 @@ namespace garnoren
 					{
 						parameters.logStepDescription = "Generate a unique mobile number" ;
 
-						// Builds a 10- or 11-digit string from 3+3+4 random digits, and also
+						// Builds a 10-digit string from 3+3+4 random digits, and also
 						// stores each digit as Char1, Char2 and so on, counting from 1.
-						var UKmobileNo_3digits=utility.generaterandomnumber(200, 999).ToString();
-						var UKmobileNo_4digits=utility.generaterandomnumber(100, 999).ToString();
-						var UKmobileNo_5digits=utility.generaterandomnumber(1000, 9999).ToString();
-						var newMobileNo=UKmobileNo_3digits + UKmobileNo_4digits + UKmobileNo_5digits;
+						var UKmobileNo_first3digits=utility.generaterandomnumber(200, 999).ToString();
+						var UKmobileNo_next3digits=utility.generaterandomnumber(100, 999).ToString();
+						var UKmobileNo_last4digits=utility.generaterandomnumber(1000, 9999).ToString();
+						var newMobileNo=UKmobileNo_first3digits + UKmobileNo_next3digits + UKmobileNo_last4digits;
 						int ctr=1;
 						while (ctr <= newMobileNo.Length)
 						{

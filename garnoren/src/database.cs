@@ -55,8 +55,8 @@ namespace garnoren
             {
                 dbHint=utility.getParameter("DefaultDb");
             }
-            var dbConnStr=utility.getParameter(dbHint);
-            connString = connString.Replace("{DbServerName}", dbConnStr);
+            var dbServerName=utility.getParameter(dbHint);
+            connString = connString.Replace("{DbServerName}", dbServerName);
 
             // A missing or non-numeric GlobalTimeout leaves the 120-second default in place.
             try

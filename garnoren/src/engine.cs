@@ -396,7 +396,7 @@ namespace garnoren
                 #endregion
 
                 #region Test Case Loop
-                bool boolControl = false;
+                bool insideTestCase = false;
                 string testName = "";
                 Int32 rowCounter = -1;
                 foreach (DataRow dr in testFlow.Rows)
@@ -426,15 +426,15 @@ namespace garnoren
                     #region Parsing Dependent Test Actions
                     // Rows are matched from the first row whose id equals testCaseId. After that,
                     // rows with a blank id are continuation steps of the same case.
-                    if (dataRowTestCaseId.Equals(testCaseId.ToLower().Trim()) || boolControl)
+                    if (dataRowTestCaseId.Equals(testCaseId.ToLower().Trim()) || insideTestCase)
                     {
                         testName = dr["test_scenario"].ToString();
-                        boolControl = true;
+                        insideTestCase = true;
                         // The first row carrying a different non-blank id ends this case. Any
                         // later rows of the flow are not read.
                         if (!dataRowTestCaseId.Equals(testCaseId.ToLower().Trim()) && !String.IsNullOrWhiteSpace(dataRowTestCaseId))
                         {
-                            if (boolControl) { return; }
+                            if (insideTestCase) { return; }
                         }
                         #endregion
                         #region Parsing Testing Modifier

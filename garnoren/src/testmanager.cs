@@ -92,11 +92,11 @@ namespace garnoren
         public DataSet getTestCaseFlow(string testid = "", string testsuiteid = "")
         {
             string testfilename = "";
-            string testSuiteName = "";
-            string connstring = "";
+            string sheetName = "";
+            string cachename = "";
             // Overwritten before every use below; the query text must hold "{0}" where the sheet
             // name goes.
-            string testflowquery = this.testFlowQuery.Replace("{0}", testSuiteName);
+            string testflowquery = this.testFlowQuery.Replace("{0}", sheetName);
             string connectionString = "";
             DataSet flowdata = new DataSet();
             // With no suite id given, the part of the test id before the first dot is used, e.g.
@@ -112,14 +112,14 @@ namespace garnoren
             {
                 //first check in the test suite file
                 testfilename = this.testcaselocation + testsuiteid + parameters.excelExtension;
-                testSuiteName = parameters.defaultTestFlowSheet;
-                testflowquery = this.testFlowQuery.Replace("{0}", testSuiteName);
+                sheetName = parameters.defaultTestFlowSheet;
+                testflowquery = this.testFlowQuery.Replace("{0}", sheetName);
                 connectionString = utility.getExcelConnectionString(testfilename);
                 // Cache key is file name without folder or extension plus sheet name, e.g.
                 // "TS01.Flow"; two files with the same name in different folders share one cache
                 // entry.
-                connstring = Path.GetFileNameWithoutExtension(testfilename) + "."  + testSuiteName;
-                flowdata = GetRequiredRows(testfilename, testflowquery, connectionString,connstring);
+                cachename = Path.GetFileNameWithoutExtension(testfilename) + "."  + sheetName;
+                flowdata = GetRequiredRows(testfilename, testflowquery, connectionString,cachename);
                 if (this.containsTestId(testfilexml: flowdata.GetXml(), testcaseid: testid))
                 {
                     return flowdata;
@@ -133,11 +133,11 @@ namespace garnoren
             {
                 //then check in the common sheet in the test suite file
                 testfilename = this.testcaselocation + testsuiteid +parameters.excelExtension;
-                testSuiteName = parameters.reusableTestFlowSheet;
-                testflowquery = this.testFlowQuery.Replace("{0}", testSuiteName);
+                sheetName = parameters.reusableTestFlowSheet;
+                testflowquery = this.testFlowQuery.Replace("{0}", sheetName);
                 connectionString = utility.getExcelConnectionString(testfilename);
-                connstring = Path.GetFileNameWithoutExtension(testfilename) + "." + testSuiteName;
-                flowdata = GetRequiredRows(testfilename, testflowquery, connectionString, connstring);
+                cachename = Path.GetFileNameWithoutExtension(testfilename) + "." + sheetName;
+                flowdata = GetRequiredRows(testfilename, testflowquery, connectionString, cachename);
                 if (this.containsTestId(testfilexml: flowdata.GetXml(), testcaseid: testid))
                 {
                     return flowdata;
@@ -152,11 +152,11 @@ namespace garnoren
             {
                 //first check in the default sheet of the global file
                 testfilename = this.globaltestcaselocation;
-                testSuiteName = parameters.defaultTestFlowSheet;
-                testflowquery = this.testFlowQuery.Replace("{0}", testSuiteName);
+                sheetName = parameters.defaultTestFlowSheet;
+                testflowquery = this.testFlowQuery.Replace("{0}", sheetName);
                 connectionString = utility.getExcelConnectionString(testfilename);
-                connstring = Path.GetFileNameWithoutExtension(testfilename) + "." + testSuiteName;
-                flowdata = GetRequiredRows(testfilename, testflowquery, connectionString, connstring);
+                cachename = Path.GetFileNameWithoutExtension(testfilename) + "." + sheetName;
+                flowdata = GetRequiredRows(testfilename, testflowquery, connectionString, cachename);
                 if (this.containsTestId(testfilexml: flowdata.GetXml(), testcaseid: testid))
                 {
                     return flowdata;
@@ -171,11 +171,11 @@ namespace garnoren
             {
                 //then check in the test suite id sheet in this global case
                 testfilename = this.globaltestcaselocation;
-                testSuiteName = testid.Split('.').First();
-                testflowquery = this.testFlowQuery.Replace("{0}", testSuiteName);
+                sheetName = testid.Split('.').First();
+                testflowquery = this.testFlowQuery.Replace("{0}", sheetName);
                 connectionString = utility.getExcelConnectionString(testfilename);
-                connstring = Path.GetFileNameWithoutExtension(testfilename) + "." + testSuiteName;
-                flowdata = GetRequiredRows(testfilename, testflowquery, connectionString, connstring);
+                cachename = Path.GetFileNameWithoutExtension(testfilename) + "." + sheetName;
+                flowdata = GetRequiredRows(testfilename, testflowquery, connectionString, cachename);
                 if (this.containsTestId(testfilexml: flowdata.GetXml(), testcaseid: testid))
                 {
                     return flowdata;
@@ -242,9 +242,9 @@ namespace garnoren
         {
             //We are supporting only one object repository file so far and it should contain all the object definitions that we need
             string testfilename = ordatalocation;
-            string testSuiteName = parameters.objectDefinitionSheet;
+            string sheetName = parameters.objectDefinitionSheet;
             string connectionString = "";
-            string orquery = orQuery.Replace("{0}", testSuiteName);
+            string orquery = orQuery.Replace("{0}", sheetName);
 
             // An empty child name falls back to the parent, so a lookup by parent alone still
             // matches a row.

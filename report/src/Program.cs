@@ -152,7 +152,7 @@ namespace report
 
                     // Writes the number of step rows in this file to the console.
                     Console.WriteLine(xmlTable.Rows.Count);
-                    string backgroundColor = string.Empty;
+                    string testCaseStatus = string.Empty;
                     // The start and finish times are parsed with the format stored in the file
                     // itself, under the invariant culture.
                     string dateFormat = xmlTable.ExtendedProperties[garnoren.TestCaseParam.dateFormat].ToString();
@@ -174,24 +174,24 @@ namespace report
                         {
                             if (testCaseEntry.Key.ToString().Equals("status", StringComparison.OrdinalIgnoreCase))
                             {
-                                backgroundColor = testCaseEntry.Value.ToString();
+                                testCaseStatus = testCaseEntry.Value.ToString();
                                 // Each file adds to the total once per "status" extended property,
                                 // whatever its value. Statuses other than pass, fail and warning
                                 // count only toward the total.
                                 totalCount += 1;
-                                if (backgroundColor.Equals(garnoren.ExecutionStatus.Pass))
+                                if (testCaseStatus.Equals(garnoren.ExecutionStatus.Pass))
                                 {
                                     ++passCount;
                                 }
-                                if (backgroundColor.Equals(garnoren.ExecutionStatus.Fail))
+                                if (testCaseStatus.Equals(garnoren.ExecutionStatus.Fail))
                                 {
                                     ++failCount;
                                 }
-                                if (backgroundColor.Equals(garnoren.ExecutionStatus.Warning))
+                                if (testCaseStatus.Equals(garnoren.ExecutionStatus.Warning))
                                 {
                                     ++warningCount;
                                 }
-                                string statusHtml = getStatusHtml(Directory.GetParent(xmlReportFilePath).FullName, Directory.GetParent(htmlFileLocation).FullName, backgroundColor, xmlTable.ExtendedProperties[garnoren.TestCaseParam.testResultsUrl].ToString(), "");
+                                string statusHtml = getStatusHtml(Directory.GetParent(xmlReportFilePath).FullName, Directory.GetParent(htmlFileLocation).FullName, testCaseStatus, xmlTable.ExtendedProperties[garnoren.TestCaseParam.testResultsUrl].ToString(), "");
                                 // The status placeholder gets a coloured, possibly linked,
                                 // fragment instead of the raw value. The test results URL is
                                 // passed as the image attachment.
@@ -214,7 +214,7 @@ namespace report
                     {
                         string tempHtmlRowsTestStep = "";
                         tempHtmlRowsTestStep = htmlTestStepRow;
-                        string tsbackgroundColor = string.Empty;
+                        string testStepStatus = string.Empty;
                         // Even-numbered steps get white and odd-numbered steps get the second
                         // colour, giving alternating row shading.
                         if ((teststepcounter % 2).Equals(0))
@@ -229,7 +229,7 @@ namespace report
                                 // getStatusHtml below, so [status] is not filled with plain text.
                                 if (thisColumn.ColumnName.Equals("status", StringComparison.OrdinalIgnoreCase))
                                 {
-                                    tsbackgroundColor = thisTestsStepRow[thisColumn.ColumnName].ToString();
+                                    testStepStatus = thisTestsStepRow[thisColumn.ColumnName].ToString();
                                 }
                                 else
                                 {
@@ -252,7 +252,7 @@ namespace report
                         }
                         catch
                         { }
-                        string statusHtml2 = getStatusHtml(Directory.GetParent(xmlReportFilePath).FullName, Directory.GetParent(htmlFileLocation).FullName, tsbackgroundColor, jpegFile, htmlFile);
+                        string statusHtml2 = getStatusHtml(Directory.GetParent(xmlReportFilePath).FullName, Directory.GetParent(htmlFileLocation).FullName, testStepStatus, jpegFile, htmlFile);
                         tempHtmlRowsTestStep = tempHtmlRowsTestStep.Replace("[" + garnoren.TestStepParam.status + "]", statusHtml2);
                         tempHtmlRowsTestStep = tempHtmlRowsTestStep.Replace("[stepbackgroundcolor]", theBgColor);
                         htmlRowsTestStep += tempHtmlRowsTestStep;
@@ -306,7 +306,7 @@ namespace report
             string relativePath = xmlFolderPath.Replace(htmlFolderPath, "");
             string relativePathfinal = relativePath.Equals(xmlFolderPath) ? relativePath : relativePath.Trim(new char[] { '\\', '/' });
             string htmlFormat = "<font style='color: [stepstatuscolor]; font-weight: bold;'>[status]</font>";
-            string htmlFormatLink = "green";
+            string statusColor = "green";
             try
             {
                 if (!string.IsNullOrWhiteSpace(attachJpeg) && string.IsNullOrWhiteSpace(attachHtml))
@@ -330,17 +330,17 @@ namespace report
                 }
                 if (status.Equals(garnoren.ExecutionStatus.Pass))
                 {
-                    htmlFormatLink = "green";
+                    statusColor = "green";
                 }
                 if (status.Equals(garnoren.ExecutionStatus.Fail))
                 {
-                    htmlFormatLink = "red";
+                    statusColor = "red";
                 }
                 if (status.Equals(garnoren.ExecutionStatus.Warning))
                 {
-                    htmlFormatLink = "#FF8000";
+                    statusColor = "#FF8000";
                 }
-                htmlFormat = htmlFormat.Replace("[stepstatuscolor]", htmlFormatLink);
+                htmlFormat = htmlFormat.Replace("[stepstatuscolor]", statusColor);
                 htmlFormat = htmlFormat.Replace("[status]", status);
                 return htmlFormat;
             }
